@@ -180,19 +180,19 @@ public class TrenchWhistle : MonoBehaviour
             Debug.Log("[TrenchWhistle] Blowing whistle.");
         }
 
-        // 1. Play Audio
+        // Play Audio
         if (WhistleAudioEvent != null)
         {
             SM.PlayGenericSound(WhistleAudioEvent, transform.position);
         }
 
-        // 2. Buzz Primary Hand
+        // Buzz Primary Hand
         if (PhysicalObject.m_hand != null && PhysicalObject.m_hand.Buzzer != null)
         {
             PhysicalObject.m_hand.Buzz(PhysicalObject.m_hand.Buzzer.Buzz_GunShot);
         }
 
-        // 3. AI Sonic Perception
+        // AI Sonic Perception
         if (AlertsNearbySosigs && GM.CurrentSceneSettings != null && GM.CurrentPlayerBody != null)
         {
             AIEntity perceivedEntity = null;
@@ -217,7 +217,7 @@ public class TrenchWhistle : MonoBehaviour
             );
         }
 
-        // 4. Player Buff
+        // Player Buff
         if (BuffPlayer && GM.CurrentPlayerBody != null)
         {
             if (EnableDebugLogging)
@@ -236,7 +236,7 @@ public class TrenchWhistle : MonoBehaviour
             );
         }
 
-        // 5. Allied Sosig Buff
+        // Allied Sosig Buff
         if (BuffAlliedSosigs && GM.CurrentPlayerBody != null)
         {
             BuffNearbyAlliedSosigs();
